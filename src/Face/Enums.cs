@@ -1,0 +1,9 @@
+namespace ObleVex.Face
+{
+  /// <summary>
+  /// Empty; it holds no members.
+  /// </summary>
+  class Enums
+  {
+  }
+}
