@@ -10,6 +10,12 @@ namespace ObleVex.Base
     /// </summary>
     internal static int InvalidHandle = -1;
 
+    /// <summary>
+    /// Fixed handles of the scnz codec, which keys its decompressor and compressor by them.
+    /// </summary>
+    internal static int ScnzReader = 3333;
+    internal static int ScnzWriter = 4444;
+
     internal readonly int Handle;
 
     /// <summary>

@@ -228,6 +228,7 @@ namespace ObleVex.Face
               detector = new Detector();
               detector.device = new FacextReader( creation.Uri );
               detector.reader = detector.device as IReader<FaceFrame, FaceHeader>;
+              detector.Max = detector.reader.Start( null );
               detector.writer = detector.device as IWriter<FaceFrame, FaceHeader>;
               detector.syncer = new NotSyncedFace();
               running = true;
@@ -252,6 +253,7 @@ namespace ObleVex.Face
                   Detector detector = new Detector();
                   detector.device = new FacextReader( uri );
                   detector.reader = detector.device as IReader<FaceFrame, FaceHeader>;
+                  detector.Max = detector.reader.Start( null );
                   detector.writer = detector.device as IWriter<FaceFrame, FaceHeader>;
                   // The index ties each detector to its slot in the shared syncer.
                   detector.syncer = new FaceAlignedSynced( index, syncer );

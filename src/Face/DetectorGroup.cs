@@ -186,7 +186,12 @@ namespace ObleVex.Face
         switch ( creation.Type ) 
         {
           case DetectorType.Virtual:           
-            // group is still null here, so this overload always returns false for either type.
+            var syncer = new FaceMinForward( Enumerable.Repeat( 0L, creation.Uris.Length ).ToArray() );
+            Detector[] detectors;
+            if ( Detector.Factory.CreateGroup( creation, out detectors, syncer ) )
+            {
+              group = new DetectorGroup( detectors ) { syncer = syncer };
+            }
             running = group != null && group.Detectors.Length > 0 && group.CanPlay;
             break;
           case DetectorType.Live: 

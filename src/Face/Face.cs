@@ -455,27 +455,27 @@ namespace ObleVex.Face.Facext
     /// </summary>
     [FieldInNewLine]
     [FieldConverter(typeof(PointConverter), 3)]
-    public float[] Nose;
+    public IReadOnlyList<float> Nose;
 
     [FieldInNewLine]
     [FieldConverter(typeof(PointConverter), 3)]
-    public float[] LeftEye;
+    public IReadOnlyList<float> LeftEye;
 
     [FieldInNewLine]
     [FieldConverter(typeof(PointConverter), 3)]
-    public float[] RightEye;
+    public IReadOnlyList<float> RightEye;
 
     [FieldInNewLine]
     [FieldConverter(typeof(PointConverter), 3)]
-    public float[] MouthLeft;
+    public IReadOnlyList<float> MouthLeft;
 
     [FieldInNewLine]
     [FieldConverter(typeof(PointConverter), 3)]
-    public float[] MouthRight;
+    public IReadOnlyList<float> MouthRight;
 
     [FieldInNewLine]
     [FieldConverter(typeof(PointConverter), 4)]
-    public float[] Orientation;
+    public IReadOnlyList<float> Orientation;
 
     sealed class PointConverter: ConverterBase
     {
@@ -575,6 +575,15 @@ namespace ObleVex.Face
       this.Vertices = vertices;
       // Only the High quality level maps to true; every other level maps to false.
       this.Quality = alignment.Quality == FaceAlignmentQuality.High ? true : false;
+    }
+
+    public HDFace(ulong id, Vector3 position, Quaternion orientation, Boolean quality, IReadOnlyList<CameraSpacePoint> vertices)
+    {
+      this.ID = id;
+      this.Position = position;
+      this.Orientation = orientation;
+      this.Quality = quality;
+      this.Vertices = vertices;
     }
 
     public ulong ID { get; private set; }
@@ -682,11 +691,11 @@ namespace ObleVex.Face.Facext
 
     [FieldInNewLine]
     [FieldConverter(typeof(PointConverter), 3)]
-    public float[] Position;
+    public IReadOnlyList<float> Position;
 
     [FieldInNewLine]
     [FieldConverter(typeof(PointConverter), 4)]
-    public float[] Orientation;
+    public IReadOnlyList<float> Orientation;
 
     [FieldInNewLine]
     public Boolean Quality;
@@ -779,7 +788,12 @@ namespace ObleVex.Face.Facext
     /// <returns></returns>
     internal HDFace ToHDFace()
     {
-      return new HDFace();
+      return new HDFace(
+        this.ID,
+        new OpenTK.Vector3(Position[0], Position[1], Position[2]),
+        new OpenTK.Quaternion(Orientation[0], Orientation[1], Orientation[2], Orientation[3]),
+        this.Quality,
+        this.Vertices);
     }
   }
 }
@@ -836,6 +850,7 @@ namespace ObleVex.Face
                 detector = new HighDetector();
                 detector.device = new Readers.HDFacextReader(creation.Uri);
                 detector.reader = detector.device as ObleVex.Base.IReader<HDFaceFrame, FaceHeader>;
+                detector.Max = detector.reader.Start(null);
                 detector.writer = detector.device as ObleVex.Base.IWriter<HDFaceFrame, FaceHeader>;
                 detector.syncer = new Sync.NotSyncedFace();
                 created = true;
@@ -859,6 +874,7 @@ namespace ObleVex.Face
                       HighDetector detector = new HighDetector();
                       detector.device = new Readers.HDFacextReader(uri);
                       detector.reader = detector.device as ObleVex.Base.IReader<HDFaceFrame, FaceHeader>;
+                      detector.Max = detector.reader.Start(null);
                       detector.writer = detector.device as ObleVex.Base.IWriter<HDFaceFrame, FaceHeader>;
                       // Each detector gets its position in the URI list as its index in the shared
                       // syncer, so the order of Uris defines device identity.

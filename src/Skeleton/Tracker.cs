@@ -35,8 +35,7 @@ namespace ObleVex.Skeleton
           case TrackerType.Live:
             tracker = new Tracker { device = new Kinect2Reader() };
             tracker.reader = tracker.device as IReader<SkeletonFrame, SkeletonHeader>;
-            // Start on the live reader returns the length that becomes Max. The virtual branch
-            // leaves Max unset here.
+            // Start on the reader returns the length that becomes Max.
             tracker.Max = tracker.reader.Start(null);
             tracker.syncer = new Sync.NotSyncedSkeleton();
             created = true;
@@ -48,6 +47,7 @@ namespace ObleVex.Skeleton
             {
               tracker = new Tracker { device = new SklxtReader(creation.Uri) };
               tracker.reader = tracker.device as IReader<SkeletonFrame, SkeletonHeader>;
+              tracker.Max = tracker.reader.Start(null);
               // The file device serves as both reader and writer. The as-cast yields null for any
               // role it does not support.
               tracker.writer = tracker.device as IWriter<SkeletonFrame, SkeletonHeader>;
@@ -80,6 +80,7 @@ namespace ObleVex.Skeleton
                 device = new SklxtReader(uri)
               };
               tracker.reader = tracker.device as IReader<SkeletonFrame, SkeletonHeader>;
+              tracker.Max = tracker.reader.Start(null);
               tracker.writer = tracker.device as IWriter<SkeletonFrame, SkeletonHeader>;
               tracker.syncer = new Sync.SkeletonAlignedSynced(index, syncer);
               return tracker;

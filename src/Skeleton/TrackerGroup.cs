@@ -163,6 +163,12 @@ namespace ObleVex.Skeleton
         switch (creation.Type)
         {
           case TrackerType.Virtual:
+            var syncer = new SkeletonMinForward(Enumerable.Repeat(0L, creation.Uris.Length).ToArray());
+            Tracker[] trackers;
+            if (Tracker.Factory.CreateGroup(creation, out trackers, syncer))
+            {
+              group = new TrackerGroup(trackers) { syncer = syncer };
+            }
             created = group != null && group.Trackers.Length > 0 && group.CanPlay;
             break;
         }

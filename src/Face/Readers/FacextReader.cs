@@ -27,7 +27,7 @@ namespace ObleVex.Face.Readers
         /// <summary>
         /// All parsed Frames
         /// </summary>
-        private MasterDetails[] allFrames;
+        private MasterDetails<object, object>[] allFrames;
 
         /// <summary>
         /// Usefull information held in the header
@@ -35,9 +35,9 @@ namespace ObleVex.Face.Readers
         private string info;
 
         /// <summary>
-        /// index of the current frame
+        /// index of the last frame read, -1 before the first
         /// </summary>
-        private int currentFrame;
+        private int currentFrame = -1;
         #endregion
 
         #region Constructor
@@ -62,7 +62,7 @@ namespace ObleVex.Face.Readers
         /// </summary>
         /// <param name="md">MasterDetail to convert from</param>
         /// <returns>Converted FaceFrame</returns>
-        private FaceFrame ConstructFaceFrame(MasterDetails md)
+        private FaceFrame ConstructFaceFrame(MasterDetails<object, object> md)
         {
             // A master that is not a FrameContainer becomes null and fails on the next use.
             var frameCntnr = md.Master as FrameContainer;
@@ -102,10 +102,9 @@ namespace ObleVex.Face.Readers
         public bool CanSeek { get { return true; } }
 
         /// <summary>
-        /// The bound is Length - 1, so with the counter starting at 0, Read returns frames 1 to
-        /// Length - 2. For 5 frames, Read returns indices 1, 2 and 3.
+        /// True while a frame is left after the last one read.
         /// </summary>
-        public bool HasNext { get { return currentFrame + 1 < allFrames.Length - 1; } }
+        public bool HasNext { get { return currentFrame + 1 < allFrames.Length; } }
 
         /// <summary>
         /// Position is one ahead of currentFrame; setting Position to n makes the next Read return
@@ -128,8 +127,7 @@ namespace ObleVex.Face.Readers
             var hasNext = false;
             if (HasNext)
             {
-                // The counter is incremented before indexing, so Read moves past the current frame
-                // first.
+                // The counter is incremented before indexing, from the last frame read to the next.
                 frame = ConstructFaceFrame(allFrames[++currentFrame]);
                 hasNext = true;
             }

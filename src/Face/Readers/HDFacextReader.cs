@@ -27,7 +27,7 @@ namespace ObleVex.Face.Readers
         /// <summary>
         /// All parsed Frames
         /// </summary>
-        private MasterDetails[] allFrames;
+        private MasterDetails<object, object>[] allFrames;
 
         /// <summary>
         /// Usefull information held in the header
@@ -35,9 +35,9 @@ namespace ObleVex.Face.Readers
         private string info;
 
         /// <summary>
-        /// index of the current frame
+        /// index of the last frame read, -1 before the first
         /// </summary>
-        private int currentFrame;
+        private int currentFrame = -1;
         #endregion
 
         #region Constructor
@@ -60,7 +60,7 @@ namespace ObleVex.Face.Readers
         /// </summary>
         /// <param name="md">MasterDetail to convert from</param>
         /// <returns>Converted FaceFrame</returns>
-        private HDFaceFrame ConstructFaceFrame(MasterDetails md)
+        private HDFaceFrame ConstructFaceFrame(MasterDetails<object, object> md)
         {
             // A master that is not a FrameContainer becomes null and fails when the frame is
             // built.
@@ -103,10 +103,9 @@ namespace ObleVex.Face.Readers
         public bool CanSeek { get { return true; } }
 
         /// <summary>
-        /// Length - 1 is the bound, so the first and last frames are never returned by Read. For 5
-        /// frames, Read gives indices 1 to 3.
+        /// True while a frame is left after the last one read.
         /// </summary>
-        public bool HasNext { get { return currentFrame + 1 < allFrames.Length - 1; } }
+        public bool HasNext { get { return currentFrame + 1 < allFrames.Length; } }
 
         public int Position
         {

@@ -97,10 +97,7 @@ namespace ObleVex.Face.Writers
     #region Auxiliary methods
     private MasterDetails FrameToMasterDetail(FaceFrame frame)
     {
-      return new MasterDetails { 
-        Master = frame.ToContainer(), 
-        Details = this.ToContainer(frame)
-      };
+      return new MasterDetails(frame.ToContainer(), this.ToContainer(frame));
     }
 
     /// <summary>

@@ -93,11 +93,7 @@ namespace ObleVex.Face.Writers
     #region Auxiliary methods
     private MasterDetails FrameToMasterDetail(HDFaceFrame frame)
     {
-      return new MasterDetails
-      {
-        Master = frame.ToContainer(),
-        Details = this.ToContainer(frame)
-      };
+      return new MasterDetails(frame.ToContainer(), this.ToContainer(frame));
     }
 
     private Container[] ToContainer(HDFaceFrame frame)

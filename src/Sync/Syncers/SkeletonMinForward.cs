@@ -102,10 +102,10 @@ namespace ObleVex.Sync.Syncers
         candidates[1 + offsets.Length + offsets.Length + 4][1] = incoming[1];
         candidates[1 + offsets.Length + offsets.Length + 4][2] = incoming[2];
         candidates[1 + offsets.Length + offsets.Length + 4][3] = latest[3];
-        candidates[1 + offsets.Length + offsets.Length + 5][0] = incoming[0];
-        candidates[1 + offsets.Length + offsets.Length + 5][1] = latest[1];
-        candidates[1 + offsets.Length + offsets.Length + 5][2] = incoming[2];
-        candidates[1 + offsets.Length + offsets.Length + 5][3] = latest[3];
+        candidates[1 + offsets.Length + offsets.Length + 5][0] = latest[0];
+        candidates[1 + offsets.Length + offsets.Length + 5][1] = incoming[1];
+        candidates[1 + offsets.Length + offsets.Length + 5][2] = latest[2];
+        candidates[1 + offsets.Length + offsets.Length + 5][3] = incoming[3];
       }
 
       // Example: incoming {100, 400} and last {60, 380} give rows {100,400}, {60,400} and
@@ -117,6 +117,9 @@ namespace ObleVex.Sync.Syncers
       // Row 2 keeps stream 0 at incoming and stream 1 at last, so success is {true, false}: only
       // stream 0 advances next step.
       success = candidates[minic].Select((candidate, i) => candidate == incoming[i]).ToArray();
+
+      max = TimeSpan.FromTicks(latest.Max());
+      min = TimeSpan.FromTicks(latest.Min());
 
      // The spread's milliseconds divided by 33.3, and the share of advancing streams, 1 of 2 in
      // the example, giving 0.5.
@@ -136,6 +139,8 @@ namespace ObleVex.Sync.Syncers
     long[] offsets;
     long[] latest;
     bool[] success;
+    TimeSpan max;
+    TimeSpan min;
     #endregion
   }
 }
