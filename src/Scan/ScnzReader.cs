@@ -145,7 +145,7 @@ namespace ObleVex.Scan
     /// <value>The position.</value>
     public int Position
     {
-      get { return this.nextFrameIndex - 1; }
+      get { return this.nextFrameIndex; }
       set
       {
         if (this.stream.CanSeek)
@@ -195,7 +195,7 @@ namespace ObleVex.Scan
         //enough space to host first and last frame positions
         this.positions = new long[this.totalFrames + 3];
         // we wan to store this initial frame
-        this.currentFrame = 1;
+        this.currentFrame = this.nextFrameIndex;
         // The first payload header has already been consumed, so its offset is the current
         // position minus the header size; Position.set seeks there and rereads it.
         this.positions[this.currentFrame] = this.stream.Position - PayloadHeader.SizeOf;
@@ -223,10 +223,10 @@ namespace ObleVex.Scan
       {
         // The offset recorded here is the stream position before the next payload header is read,
         // so it points at that frame's header, which is where Position.set seeks.
-        if(this.nextFrameIndex >= 0 && this.nextFrameIndex < positions.Length &&
-           positions[this.nextFrameIndex] <= 0) // we dont have stored this frame yet
+        if(this.nextFrameIndex >= 0 && this.nextFrameIndex + 1 < positions.Length &&
+           positions[this.nextFrameIndex + 1] <= 0) // we dont have stored this frame yet
         {
-          positions[this.nextFrameIndex] = this.stream.Position;
+          positions[this.nextFrameIndex + 1] = this.stream.Position;
         }
         this.NextPayloadHeader();
       }

@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using ObleVex.Base;
+using ObleVex.Skeleton;
+using ObleVex.Skeleton.Sklxt;
+using Xunit;
+using K2 = Microsoft.Kinect;
+
+namespace ObleVex.Tests
+{
+  using Skeleton = ObleVex.Skeleton.Skeleton;
+
+  public class SkeletonTests
+  {
+    /// <summary>
+    /// Records the live sensor to a .sklxt file and keeps each frame taken.
+    /// </summary>
+    internal static List<SkeletonFrame> Record(string path, int frames, out FrameSpan elapsed)
+    {
+      var taken = new List<SkeletonFrame>();
+      Assert.True(Tracker.Factory.Create(new CreationParameters(null, TrackerType.Live, TrackerMode.Record), out var tracker));
+      Assert.True(tracker.Start(path));
+      Recordings.Capture(tracker, () => tracker.Frame.RelativeTime.Ticks, frames, () => taken.Add(tracker.Frame));
+      tracker.Finish();
+      elapsed = tracker.Elapsed;
+      tracker.Dispose();
+      return taken;
+    }
+
+    [Fact]
+    public void LiveTrackerRecordsWhatAVirtualTrackerPlaysBack()
+    {
+      var path = Path.Combine(Recordings.NewFolder(), "walk.sklxt");
+      var taken = Record(path, 5, out var elapsed);
+      Assert.Equal(taken.Count, elapsed.Frames);
+      Assert.All(taken, frame => Assert.Equal(1, frame.UserCount));
+
+      Assert.True(Tracker.Factory.Create(new CreationParameters(path, TrackerType.Virtual, TrackerMode.Play), out var tracker));
+      Assert.Equal(taken.Count, tracker.Max);
+      var played = Recordings.PlayAll(tracker, () => tracker.Frame);
+      Assert.Equal(taken.Count, played.Count);
+      foreach (var (original, frame) in taken.Zip(played, (a, b) => (a, b)))
+      {
+        Assert.Equal(original.Index, frame.Index);
+        Assert.Equal(original.RelativeTime, frame.RelativeTime);
+        Assert.Equal(original.Floor, frame.Floor);
+        var (skeleton, copy) = (original.Skeletons.Single(), frame.Skeletons.Single());
+        Assert.Equal(skeleton.ID, copy.ID);
+        Assert.Equal(skeleton.State, copy.State);
+        Assert.Equal(skeleton.LeanTrackingState, copy.LeanTrackingState);
+        Assert.Equal(skeleton.Lean, copy.Lean);
+        Assert.All(Enumerable.Range(0, 25), joint => Assert.Equal(skeleton[joint], copy[joint]));
+      }
+      Assert.NotEqual(played[0].Skeletons[0][3], played[3].Skeletons[0][3]);
+
+      Assert.True(tracker.Seek(2));
+      Assert.True(tracker.TryNext());
+      Assert.Equal(taken[2].Index, tracker.Frame.Index);
+      tracker.Dispose();
+    }
+  
+    [Fact]
+    public void TrackerGroupPlaysRecordingsTogetherWithAndWithoutASyncFile()
+    {
+      var folder = Recordings.NewFolder();
+      var uris = new[] { Path.Combine(folder, "left.sklxt"), Path.Combine(folder, "right.sklxt") };
+      var starts = uris.Select(uri => Record(uri, 4, out _)[0].RelativeTime.Ticks).ToArray();
+      var creation = new GroupCreationParameters(uris, TrackerType.Virtual, TrackerMode.Play);
+      // Offsets that bring both recordings to one time base.
+      var syncfile = Path.Combine(folder, "sync.txt");
+      File.WriteAllLines(syncfile, new[] { "left 1000", "right " + (1000 + starts[1] - starts[0]) });
+
+      foreach (var withSyncFile in new[] { false, true })
+      {
+        TrackerGroup group;
+        Assert.True(withSyncFile
+          ? TrackerGroup.Factory.Create(creation, new SyncCreation(syncfile, 0, ScannerSync.Virtual), out group)
+          : TrackerGroup.Factory.Create(creation, out group));
+        Assert.Equal(4, group.Max);
+        var played = Recordings.PlayAll(group, () => group.Frame);
+        Assert.True(played.Count >= 4);
+        Assert.All(played, frame => Assert.Equal(2, frame.Frames.Length));
+        if (withSyncFile)
+          Assert.All(played, frame => Assert.Equal(frame.Frames[0].Index, frame.Frames[1].Index));
+        Assert.True(group.Seek(1));
+        Assert.True(group.TryNext());
+        group.Dispose();
+      }
+    }
+
+    static Skeleton Person(ulong id, float x)
+    {
+      var joints = Enumerable.Range(0, 25).Select(joint => new SkeletonJoint(joint, new[] { 2, x, joint / 10f, 2, 0, 0, 0, 1 }));
+      return new Skeleton(id, TrackingState.Tracked, K2.TrackingState.Tracked, new K2.PointF(), joints.ToArray());
+    }
+
+    [Fact]
+    public void SklxtSplitterWritesOneRecordingAPerson()
+    {
+      var folder = Recordings.NewFolder();
+      var path = Path.Combine(folder, "two.sklxt");
+      var writer = SklxtWriter.Constructor.Start().New(path).Construct();
+      writer.Start(null);
+      for (var i = 1; i <= 4; i++)
+        writer.Write(new SkeletonFrame(i, i == 1 ? new[] { Person(7, 1) } : new[] { Person(9, -1), Person(7, 1) }, new float[] { 0, 1, 0, 1 }, i * 1000));
+      writer.Stop();
+
+      Assert.True(Tracker.Factory.Create(new CreationParameters(path, TrackerType.Virtual, TrackerMode.Play), out var tracker));
+      var subscription = tracker.Subscribe(new SklxtSplitter(folder, "person"));
+      while (tracker.TryNext()) { }
+      subscription.Dispose();
+      tracker.Dispose();
+
+      foreach (var (name, id, frames) in new[] { ("person_0.sklxt", 7UL, 4), ("person_1.sklxt", 9UL, 3) })
+      {
+        Assert.True(Tracker.Factory.Create(new CreationParameters(Path.Combine(folder, name), TrackerType.Virtual, TrackerMode.Play), out var person));
+        var played = Recordings.PlayAll(person, () => person.Frame);
+        Assert.Equal(frames, played.Count);
+        Assert.All(played, frame => Assert.Equal(id, frame.Skeletons.Single().ID));
+        Assert.Equal(Enumerable.Range(5 - frames, frames).Select(i => i * 1000L), played.Select(frame => frame.RelativeTime.Ticks));
+      }
+    }
+}
+}
