@@ -83,7 +83,7 @@ namespace ObleVex.Tests
         Assert.True(played.Count >= 4);
         Assert.All(played, frame => Assert.Equal(2, frame.Frames.Length));
         if (withSyncFile)
-          Assert.All(played, frame => Assert.Equal(frame.Frames[0].Index, frame.Frames[1].Index));
+          Assert.All(played, frame => Assert.Equal(starts[1] - starts[0], (frame.Frames[1].RelativeTime - frame.Frames[0].RelativeTime).Ticks));
         Assert.True(group.Seek(1));
         Assert.True(group.TryNext());
         group.Dispose();
