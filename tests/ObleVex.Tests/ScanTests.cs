@@ -92,25 +92,78 @@ namespace ObleVex.Tests
       var folder = Recordings.NewFolder();
       var uris = new[] { Path.Combine(folder, "left.scnz"), Path.Combine(folder, "right.scnz") };
       foreach (var uri in uris) Record(uri, 4, out _);
-      var creation = new GroupCreationParameters(uris, ScannerType.Virtual, ScannerMode.Play);
       var syncfile = Path.Combine(folder, "sync.txt");
       File.WriteAllLines(syncfile, new[] { "left 1000", "right 2000" });
 
-      foreach (var sync in new ScannerSync?[] { null, ScannerSync.MinForward, ScannerSync.None })
+      // No sync file, MinForward, and the NullSyncer for ScannerSync.None or a single file.
+      foreach (var (files, sync) in new[] { (2, (ScannerSync?)null), (2, ScannerSync.MinForward), (2, ScannerSync.None), (1, ScannerSync.MinForward) })
       {
+        var creation = new GroupCreationParameters(uris.Take(files).ToArray(), ScannerType.Virtual, ScannerMode.Play);
         ScannerGroup group;
         Assert.True(sync == null
           ? ScannerGroup.Factory.Create(creation, out group)
           : ScannerGroup.Factory.Create(creation, new SyncCreation(syncfile, 1, sync.Value), out group));
         var played = Recordings.PlayAll(group, () => group.Frame);
         Assert.True(played.Count >= 3, sync + " played " + played.Count);
-        Assert.All(played, frame => Assert.Equal(2, frame.Frames.Length));
-        Assert.Equal(sync == ScannerSync.MinForward, played[0].Sync.SyncedTimestamps != null);
+        Assert.All(played, frame => Assert.Equal(files, frame.Frames.Length));
+        Assert.Equal(files == 2 && sync == ScannerSync.MinForward, played[0].Sync.SyncedTimestamps != null);
+        Assert.Equal(sync != null && !(files == 2 && sync == ScannerSync.MinForward), played[0].Sync.Confidence == 1);
         Assert.True(group.Seek(1));
         Assert.True(group.TryNext());
         Assert.Equal(1, group.Frame.Index);
         group.Dispose();
       }
+    }
+
+    /// <summary>
+    /// Records two frames and returns the file's bytes with the offset of each frame's record.
+    /// </summary>
+    static byte[] TwoFrames(string path, out int first, out int second)
+    {
+      Record(path, 2, out _);
+      var bytes = File.ReadAllBytes(path);
+      first = 8 + 1229052;
+      var colour = BitConverter.ToInt32(bytes, first + 20);
+      second = first + 24 + colour + 4 + BitConverter.ToInt32(bytes, first + 24 + colour);
+      return bytes;
+    }
+
+    static bool PlaysSecondFrame(string path, byte[] bytes)
+    {
+      File.WriteAllBytes(path, bytes);
+      Assert.True(Scanner.Factory.Create(new CreationParameters(path, ScannerType.Virtual, ScannerMode.Play), out var scanner));
+      try
+      {
+        Assert.True(scanner.TryNext());
+        return scanner.TryNext();
+      }
+      finally { scanner.Dispose(); }
+    }
+
+    [Fact]
+    public void CorruptOrTruncatedRecordingsStopPlayback()
+    {
+      var path = Path.Combine(Recordings.NewFolder(), "scan.scnz");
+      var bytes = TwoFrames(path, out var first, out var second);
+      Assert.True(PlaysSecondFrame(path, bytes));
+
+      // A truncated file: the second frame's depth runs past the end.
+      Assert.Throws<InvalidDataException>(() => PlaysSecondFrame(path, bytes.Take(bytes.Length - 10).ToArray()));
+
+      // A corrupt colour size.
+      var corrupt = (byte[])bytes.Clone();
+      BitConverter.GetBytes(int.MaxValue).CopyTo(corrupt, second + 20);
+      Assert.Throws<InvalidDataException>(() => PlaysSecondFrame(path, corrupt));
+
+      // A colour payload that is no JPEG, and a depth payload cut short, fail to decompress.
+      corrupt = (byte[])bytes.Clone();
+      corrupt[second + 24] = 0;
+      Assert.False(PlaysSecondFrame(path, corrupt));
+      corrupt = (byte[])bytes.Clone();
+      var colour = BitConverter.ToInt32(bytes, second + 20);
+      var depth = BitConverter.ToInt32(bytes, second + 24 + colour);
+      BitConverter.GetBytes(depth - 100).CopyTo(corrupt, second + 24 + colour);
+      Assert.False(PlaysSecondFrame(path, corrupt.Take(corrupt.Length - 100).ToArray()));
     }
 }
 }
