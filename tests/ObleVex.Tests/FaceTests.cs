@@ -67,15 +67,29 @@ namespace ObleVex.Tests
       detector.Dispose();
     }
 
+    static Face Person(ulong id)
+    {
+      var point = new OpenTK.Vector3(0, .7f, 2);
+      return new Face(id, point, point, point, point, point, new OpenTK.Quaternion(0, 0, 0, 1));
+    }
+
     [Fact]
     public void DetectorGroupPlaysRecordingsTogetherWithAndWithoutASyncFile()
     {
       var folder = Recordings.NewFolder();
       var uris = new[] { Path.Combine(folder, "left.facext"), Path.Combine(folder, "right.facext") };
-      var starts = uris.Select(uri => Record(uri, 4, out _)[0].RelativeTime.Ticks).ToArray();
+      // The right recording starts 2500 ticks later; the sync file's offsets align the two.
+      for (var file = 0; file < 2; file++)
+      {
+        var writer = ObleVex.Face.Writers.FacextWriter.Constructor.Start().New(uris[file]).Construct();
+        writer.Start(null);
+        for (var i = 1; i <= 6; i++)
+          writer.Write(new FaceFrame(i, new TimeSpan(i * 1000 + file * 2500), new[] { Person(5) }));
+        writer.Stop();
+      }
       var creation = new GroupCreationParameters(uris, DetectorType.Virtual, DetectorMode.Play);
       var syncfile = Path.Combine(folder, "sync.txt");
-      File.WriteAllLines(syncfile, new[] { "left 1000", "right " + (1000 + starts[1] - starts[0]) });
+      File.WriteAllLines(syncfile, new[] { "left 500", "right 3000" });
 
       foreach (var withSyncFile in new[] { false, true })
       {
@@ -83,14 +97,13 @@ namespace ObleVex.Tests
         Assert.True(withSyncFile
           ? DetectorGroup.Factory.Create(creation, new SyncCreation(syncfile, 0, DetectorSync.Virtual), out group)
           : DetectorGroup.Factory.Create(creation, out group));
-        Assert.Equal(4, group.Max);
-        var played = Recordings.PlayAll(group, () => group.Frame);
-        Assert.True(played.Count >= 4);
-        Assert.All(played, frame => Assert.Equal(2, frame.Frames.Length));
-        if (withSyncFile)
-          Assert.All(played, frame => Assert.Equal(starts[1] - starts[0], (frame.Frames[1].RelativeTime - frame.Frames[0].RelativeTime).Ticks));
+        Assert.Equal(6, group.Max);
+        var played = Recordings.PlayAll(group, () => group.Frame.Frames.Select(frame => frame.Index).ToArray());
+        Assert.True(played.Count >= 6);
+        Assert.Equal(withSyncFile, played.All(indices => indices[0] == indices[1]));
         Assert.True(group.Seek(1));
         Assert.True(group.TryNext());
+        Assert.Equal(2, group.Frame.Index);
         group.Dispose();
       }
     }

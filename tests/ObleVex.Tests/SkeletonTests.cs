@@ -61,16 +61,31 @@ namespace ObleVex.Tests
       tracker.Dispose();
     }
   
+    static Skeleton Person(ulong id, float x)
+    {
+      var joints = Enumerable.Range(0, 25).Select(joint => new SkeletonJoint(joint, new[] { 2, x, joint / 10f, 2, 0, 0, 0, 1 }));
+      return new Skeleton(id, TrackingState.Tracked, K2.TrackingState.Tracked, new K2.PointF(), joints.ToArray());
+    }
+
+    static void Write(string path, IEnumerable<SkeletonFrame> frames)
+    {
+      var writer = SklxtWriter.Constructor.Start().New(path).Construct();
+      writer.Start(null);
+      foreach (var frame in frames) writer.Write(frame);
+      writer.Stop();
+    }
+
     [Fact]
     public void TrackerGroupPlaysRecordingsTogetherWithAndWithoutASyncFile()
     {
       var folder = Recordings.NewFolder();
       var uris = new[] { Path.Combine(folder, "left.sklxt"), Path.Combine(folder, "right.sklxt") };
-      var starts = uris.Select(uri => Record(uri, 4, out _)[0].RelativeTime.Ticks).ToArray();
+      // The right recording starts 2500 ticks later; the sync file's offsets align the two.
+      for (var file = 0; file < 2; file++)
+        Write(uris[file], Enumerable.Range(1, 6).Select(i => new SkeletonFrame(i, new[] { Person(7, 1) }, new float[4], i * 1000 + file * 2500)));
       var creation = new GroupCreationParameters(uris, TrackerType.Virtual, TrackerMode.Play);
-      // Offsets that bring both recordings to one time base.
       var syncfile = Path.Combine(folder, "sync.txt");
-      File.WriteAllLines(syncfile, new[] { "left 1000", "right " + (1000 + starts[1] - starts[0]) });
+      File.WriteAllLines(syncfile, new[] { "left 500", "right 3000" });
 
       foreach (var withSyncFile in new[] { false, true })
       {
@@ -78,22 +93,15 @@ namespace ObleVex.Tests
         Assert.True(withSyncFile
           ? TrackerGroup.Factory.Create(creation, new SyncCreation(syncfile, 0, ScannerSync.Virtual), out group)
           : TrackerGroup.Factory.Create(creation, out group));
-        Assert.Equal(4, group.Max);
-        var played = Recordings.PlayAll(group, () => group.Frame);
-        Assert.True(played.Count >= 4);
-        Assert.All(played, frame => Assert.Equal(2, frame.Frames.Length));
-        if (withSyncFile)
-          Assert.All(played, frame => Assert.Equal(starts[1] - starts[0], (frame.Frames[1].RelativeTime - frame.Frames[0].RelativeTime).Ticks));
+        Assert.Equal(6, group.Max);
+        var played = Recordings.PlayAll(group, () => group.Frame.Frames.Select(frame => frame.Index).ToArray());
+        Assert.True(played.Count >= 6);
+        Assert.Equal(withSyncFile, played.All(indices => indices[0] == indices[1]));
         Assert.True(group.Seek(1));
         Assert.True(group.TryNext());
+        Assert.Equal(2, group.Frame.Index);
         group.Dispose();
       }
-    }
-
-    static Skeleton Person(ulong id, float x)
-    {
-      var joints = Enumerable.Range(0, 25).Select(joint => new SkeletonJoint(joint, new[] { 2, x, joint / 10f, 2, 0, 0, 0, 1 }));
-      return new Skeleton(id, TrackingState.Tracked, K2.TrackingState.Tracked, new K2.PointF(), joints.ToArray());
     }
 
     [Fact]
@@ -101,11 +109,8 @@ namespace ObleVex.Tests
     {
       var folder = Recordings.NewFolder();
       var path = Path.Combine(folder, "two.sklxt");
-      var writer = SklxtWriter.Constructor.Start().New(path).Construct();
-      writer.Start(null);
-      for (var i = 1; i <= 4; i++)
-        writer.Write(new SkeletonFrame(i, i == 1 ? new[] { Person(7, 1) } : new[] { Person(9, -1), Person(7, 1) }, new float[] { 0, 1, 0, 1 }, i * 1000));
-      writer.Stop();
+      Write(path, Enumerable.Range(1, 4).Select(i =>
+        new SkeletonFrame(i, i == 1 ? new[] { Person(7, 1) } : new[] { Person(9, -1), Person(7, 1) }, new float[] { 0, 1, 0, 1 }, i * 1000)));
 
       Assert.True(Tracker.Factory.Create(new CreationParameters(path, TrackerType.Virtual, TrackerMode.Play), out var tracker));
       var subscription = tracker.Subscribe(new SklxtSplitter(folder, "person"));
