@@ -13,7 +13,7 @@ namespace Microsoft.Kinect.Face
   [Flags]
   public enum FaceFrameFeatures
   {
-    None = 0, BoundingBoxInInfraredSpace = 1, PointsInInfraredSpace = 2, BoundingBoxInColorSpace = 4,
+    BoundingBoxInInfraredSpace = 1, PointsInInfraredSpace = 2, BoundingBoxInColorSpace = 4,
     PointsInColorSpace = 8, RotationOrientation = 16, Happy = 32, RightEyeClosed = 64, LeftEyeClosed = 128,
     MouthOpen = 256, LookingAway = 1024, Glasses = 2048
   }
@@ -21,7 +21,7 @@ namespace Microsoft.Kinect.Face
   public enum FaceAlignmentQuality { High, Low }
 
   [Flags]
-  public enum FaceModelBuilderAttributes { None = 0, SkinColor = 1, HairColor = 2 }
+  public enum FaceModelBuilderAttributes { SkinColor = 1, HairColor = 2 }
 
   public enum FaceModelBuilderCaptureStatus { LostFaceTrack, GoodFrameCollected }
 

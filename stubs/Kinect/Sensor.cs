@@ -20,10 +20,10 @@ namespace Microsoft.Kinect
 
   public struct CameraIntrinsics { public float FocalLengthX, FocalLengthY, PrincipalPointX, PrincipalPointY; }
 
-  public enum ColorImageFormat { None, Rgba, Yuv, Bgra, Bayer, Yuy2 }
+  public enum ColorImageFormat { None, Rgba, Yuv, Bgra }
 
   [Flags]
-  public enum FrameSourceTypes : uint { None = 0, Color = 1, Depth = 8, Body = 32 }
+  public enum FrameSourceTypes : uint { None = 0, Color = 1, Depth = 8 }
 
   public enum TrackingState { NotTracked, Inferred, Tracked }
 
@@ -167,7 +167,7 @@ namespace Microsoft.Kinect
   {
     public FrameDescription CreateFrameDescription(ColorImageFormat format)
     {
-      return new FrameDescription(KinectSensor.ColorWidth, KinectSensor.ColorHeight, format == ColorImageFormat.Yuy2 ? 2u : 4u);
+      return new FrameDescription(KinectSensor.ColorWidth, KinectSensor.ColorHeight, 4);
     }
   }
 
@@ -394,20 +394,19 @@ namespace Microsoft.Kinect
     public TimeSpan RelativeTime { get { return KinectSensor.TimeOf(frame); } }
 
     /// <summary>
-    /// Writes the image as BGRA or RGBA: gradients that shift with every frame.
+    /// Writes the image as BGRA: gradients that shift with every frame.
     /// </summary>
     public void CopyConvertedFrameDataToArray(byte[] data, ColorImageFormat format)
     {
-      if (format != ColorImageFormat.Bgra && format != ColorImageFormat.Rgba)
-        throw new ArgumentException("Only Bgra and Rgba conversions are simulated.", "format");
+      if (format != ColorImageFormat.Bgra)
+        throw new ArgumentException("Only the Bgra conversion is simulated.", "format");
       var n = (int)frame;
-      var red = format == ColorImageFormat.Bgra ? 2 : 0;
       for (int y = 0, i = 0; y < KinectSensor.ColorHeight; y++)
         for (var x = 0; x < KinectSensor.ColorWidth; x++, i += 4)
         {
-          data[i + 2 - red] = (byte)((x >> 3) + n);
+          data[i] = (byte)((x >> 3) + n);
           data[i + 1] = (byte)((y >> 2) + 2 * n);
-          data[i + red] = (byte)(((x + y) >> 4) + 3 * n);
+          data[i + 2] = (byte)(((x + y) >> 4) + 3 * n);
           data[i + 3] = 255;
         }
     }
