@@ -78,7 +78,6 @@ namespace ObleVex.Tests
     {
       var folder = Recordings.NewFolder();
       var uris = new[] { Path.Combine(folder, "left.facext"), Path.Combine(folder, "right.facext") };
-      // The right recording starts 2500 ticks later; the sync file's offsets align the two.
       for (var file = 0; file < 2; file++)
       {
         var writer = ObleVex.Face.Writers.FacextWriter.Constructor.Start().New(uris[file]).Construct();
@@ -91,21 +90,14 @@ namespace ObleVex.Tests
       var syncfile = Path.Combine(folder, "sync.txt");
       File.WriteAllLines(syncfile, new[] { "left 500", "right 3000" });
 
-      foreach (var withSyncFile in new[] { false, true })
+      Recordings.PlayWithAndWithoutSyncFile(withSyncFile =>
       {
         DetectorGroup group;
         Assert.True(withSyncFile
           ? DetectorGroup.Factory.Create(creation, new SyncCreation(syncfile, 0, DetectorSync.Virtual), out group)
           : DetectorGroup.Factory.Create(creation, out group));
-        Assert.Equal(6, group.Max);
-        var played = Recordings.PlayAll(group, () => group.Frame.Frames.Select(frame => frame.Index).ToArray());
-        Assert.True(played.Count >= 6);
-        Assert.Equal(withSyncFile, played.All(indices => indices[0] == indices[1]));
-        Assert.True(group.Seek(1));
-        Assert.True(group.TryNext());
-        Assert.Equal(2, group.Frame.Index);
-        group.Dispose();
-      }
+        return group;
+      }, group => group.Frame.Frames.Select(frame => frame.Index).ToArray());
     }
 
     [Fact]

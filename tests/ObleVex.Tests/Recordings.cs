@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using ObleVex.Base;
+using Xunit;
 
 namespace ObleVex.Tests
 {
@@ -31,6 +33,27 @@ namespace ObleVex.Tests
       {
         if (player.TryNext() && time() > 0 && seen.Add(time()) && take != null) take();
         Thread.Sleep(5);
+      }
+    }
+
+    /// <summary>
+    /// Plays a group of two recordings of six frames, the second 2500 ticks behind the first,
+    /// made without and with a sync file whose offsets, 500 and 3000, align them: only then does
+    /// each group frame pair frames of the same index. Seeking to 1 then gives both frames 2.
+    /// </summary>
+    internal static void PlayWithAndWithoutSyncFile<T>(Func<bool, T> create, Func<T, int[]> indices) where T : IPlayer, IDisposable
+    {
+      foreach (var withSyncFile in new[] { false, true })
+      {
+        var group = create(withSyncFile);
+        Assert.Equal(6, group.Max);
+        var played = PlayAll(group, () => indices(group));
+        Assert.True(played.Count >= 6);
+        Assert.Equal(withSyncFile, played.All(pair => pair[0] == pair[1]));
+        Assert.True(group.Seek(1));
+        Assert.True(group.TryNext());
+        Assert.Equal(new[] { 2, 2 }, indices(group));
+        group.Dispose();
       }
     }
 

@@ -60,7 +60,7 @@ namespace ObleVex.Tests
       Assert.Equal(taken[2].Index, tracker.Frame.Index);
       tracker.Dispose();
     }
-  
+
     static Skeleton Person(ulong id, float x)
     {
       var joints = Enumerable.Range(0, 25).Select(joint => new SkeletonJoint(joint, new[] { 2, x, joint / 10f, 2, 0, 0, 0, 1 }));
@@ -80,28 +80,20 @@ namespace ObleVex.Tests
     {
       var folder = Recordings.NewFolder();
       var uris = new[] { Path.Combine(folder, "left.sklxt"), Path.Combine(folder, "right.sklxt") };
-      // The right recording starts 2500 ticks later; the sync file's offsets align the two.
       for (var file = 0; file < 2; file++)
         Write(uris[file], Enumerable.Range(1, 6).Select(i => new SkeletonFrame(i, new[] { Person(7, 1) }, new float[4], i * 1000 + file * 2500)));
       var creation = new GroupCreationParameters(uris, TrackerType.Virtual, TrackerMode.Play);
       var syncfile = Path.Combine(folder, "sync.txt");
       File.WriteAllLines(syncfile, new[] { "left 500", "right 3000" });
 
-      foreach (var withSyncFile in new[] { false, true })
+      Recordings.PlayWithAndWithoutSyncFile(withSyncFile =>
       {
         TrackerGroup group;
         Assert.True(withSyncFile
           ? TrackerGroup.Factory.Create(creation, new SyncCreation(syncfile, 0, ScannerSync.Virtual), out group)
           : TrackerGroup.Factory.Create(creation, out group));
-        Assert.Equal(6, group.Max);
-        var played = Recordings.PlayAll(group, () => group.Frame.Frames.Select(frame => frame.Index).ToArray());
-        Assert.True(played.Count >= 6);
-        Assert.Equal(withSyncFile, played.All(indices => indices[0] == indices[1]));
-        Assert.True(group.Seek(1));
-        Assert.True(group.TryNext());
-        Assert.Equal(2, group.Frame.Index);
-        group.Dispose();
-      }
+        return group;
+      }, group => group.Frame.Frames.Select(frame => frame.Index).ToArray());
     }
 
     [Fact]
