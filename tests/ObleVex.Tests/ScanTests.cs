@@ -85,7 +85,7 @@ namespace ObleVex.Tests
       Assert.NotEqual(depths[0], depths[1]);
       scanner.Dispose();
     }
-  
+
     [Fact]
     public void ScannerGroupPlaysRecordingsTogetherWithAndWithoutASyncFile()
     {
