@@ -50,8 +50,9 @@ namespace ObleVex.Skeleton.Readers
     public bool Read(ref SkeletonFrame frame)
     {
       if (!HasNext) return false;
-      var master = (FrameContainer)allFrames[currentFrame].Master;
-      var skeletons = allFrames[currentFrame++].Details.Cast<SkeletonContainer>().Select(container => container.ToSkeleton());
+      var record = allFrames[currentFrame++];
+      var master = (FrameContainer)record.Master;
+      var skeletons = record.Details.Cast<SkeletonContainer>().Select(container => container.ToSkeleton());
       frame = new SkeletonFrame(master.Index, skeletons.ToArray(), master.Floor, master.TimeStamp);
       return true;
     }
