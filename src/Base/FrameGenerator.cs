@@ -108,15 +108,18 @@ namespace ObleVex.Base
 
       public void Dispose()
       {
-        // Runs without the list lock, unlike subscription and frame delivery.
-        if (subscribedObservers.Contains(observer))
+        // Takes the list lock, as subscription and frame delivery do.
+        lock (subscribedObservers)
         {
-          if (observer != null)
+          if (subscribedObservers.Contains(observer))
           {
-            // The observer receives OnCompleted before removal, on unsubscribe rather than at
-            // stream end.
-            observer.OnCompleted();
-            subscribedObservers.Remove(observer);
+            if (observer != null)
+            {
+              // The observer receives OnCompleted before removal, on unsubscribe rather than at
+              // stream end.
+              observer.OnCompleted();
+              subscribedObservers.Remove(observer);
+            }
           }
         }
       }

@@ -190,7 +190,9 @@ namespace ObleVex.Face
     /// </summary>
     public void Dispose()
     {
-      // Only the device is released; the reader and writer are this same object through the casts.
+      // A recording started by Start has its own writer, which Finish stops; otherwise the reader
+      // and writer are the device itself through the casts.
+      if ( IsRecording ) Finish();
       if ( device is System.IDisposable ) (device as System.IDisposable).Dispose();
     }    
     

@@ -107,8 +107,8 @@ namespace ObleVex.Face
       // The syncer is reset before the detectors move so offsets start again from the new
       // position.
       syncer.Resync();
-      // All() stops at the first failing detector, leaving later ones where they were.
-      return Detectors.All( detector => detector.Seek( seekTo ) );
+      // &= does not short-circuit, so every detector is moved even after one fails.
+      return Detectors.Aggregate( true, ( seed, detector ) => seed &= detector.Seek( seekTo ) );
     }
     #endregion
 
@@ -235,12 +235,13 @@ namespace ObleVex.Face
                   uri => 
                   {
                     var name = System.IO.Path.GetFileNameWithoutExtension( uri );
-                      // SingleOrDefault throws if the sync file lists the same name twice.
+                      // SingleOrDefault throws if the sync file lists the same name twice. A
+                      // name with no line gives offset 0, keeping each detector's slot.
                       var entry = syncfile.SingleOrDefault( which => which.Name == name );             
                       return entry == null ? 0 : entry.Offset;                    
                   } 
                 )
-              .Where( offset => offset != 0 ).ToArray() 
+              .ToArray() 
             );
             // create all detectors at once      
             Detector[] detectors;

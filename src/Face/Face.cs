@@ -1051,8 +1051,9 @@ namespace ObleVex.Face
     #region IDisposable
     public void Dispose()
     {
-      // Only the device is disposed; reader and writer are the same object cast to other
-      // interfaces.
+      // A recording started by Start has its own writer, which Finish stops; otherwise reader and
+      // writer are the device cast to other interfaces.
+      if (IsRecording) Finish();
       if (device is IDisposable)
       {
         (device as IDisposable).Dispose();

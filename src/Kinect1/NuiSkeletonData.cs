@@ -14,12 +14,16 @@ namespace ObleVex.Kinect1
         public uint TrackingID;
         public uint EnrollmentIndex_NotUsed;
         public uint UserIndex;
-        public uint QualityFlags;
+        public Vec4 Position;
+
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 20, ArraySubType = UnmanagedType.Struct)]
+        public Vec4[] SkeletonPositions;
 
         /// <summary>
         /// Fixed 20 entries inline, one per Kinect 1 joint.
         /// </summary>
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 20, ArraySubType = UnmanagedType.Struct)]
         public TrackingState[] SkeletonPositionTrackingStates;//* NuiSkeletonPositionTrackingState, if requested
+        public uint QualityFlags;
     }
 }

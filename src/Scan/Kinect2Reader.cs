@@ -84,7 +84,7 @@ namespace ObleVex.Scan
         {                                          
             var timestamp = frame.Depth.Timestamp;
             // When no new multi-frame is available, the frame is left untouched and the timestamp
-            // check below still returns true.
+            // check below returns false.
             if(reader.AcquireLatestFrame() is MultiSourceFrame multiFrame)
             {
                 using(var colorFrame = multiFrame.ColorFrameReference.AcquireFrame())   
@@ -109,8 +109,8 @@ namespace ObleVex.Scan
                 // next read.
                 frame = new Frame(++frames, colorTimestamp, colorBuffer, depthTimestamp, depthRaw);
             }                                              
-            // Returns false only when the new depth time is earlier than the old one.
-            return frame.Depth.Timestamp >= timestamp;
+            // Returns true only when the depth time moved on, so a frame is never reported twice.
+            return frame.Depth.Timestamp > timestamp;
         }
 
         public bool PeekNext(ref PayloadHeader header)
@@ -127,7 +127,8 @@ namespace ObleVex.Scan
         #region IDisposable
         public void Dispose()
         {
-            reader.Dispose();
+            if (reader != null)
+                reader.Dispose();
             sensor.Close();
         }
         #endregion

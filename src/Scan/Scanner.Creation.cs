@@ -77,8 +77,8 @@ namespace ObleVex.Scan
                 switch (creation.Type)
                 {
                     case ScannerType.Virtual:                        
-                        // Colors are indexed by position, so more than seven files throws
-                        // IndexOutOfRangeException. Missing files are not checked here.
+                        // Colors are indexed by position and repeat from the eighth file on.
+                        // Missing files are not checked here.
                         scanners = creation.Uris.Select((uri, index) =>
                         {
                             var scanner = new Scanner();
@@ -88,7 +88,7 @@ namespace ObleVex.Scan
                             scanner.Max = scanner.reader.Start(header);
                             scanner.Properties = new ScannerProperties()
                             {
-                                Color = DeviceColors[index],
+                                Color = DeviceColors[index % DeviceColors.Length],
                                 Name = Path.GetFileNameWithoutExtension(uri)
                             };
                             scanner.Properties.FromHeader(header);

@@ -128,6 +128,9 @@ namespace ObleVex.Scan
         #region IDisposable
         public void Dispose()
         {
+            // A recording started by Start is finished, so its file is closed.
+            if (IsRecording)
+                Finish();
             if (device is IDisposable)
                 (device as IDisposable).Dispose();
         }

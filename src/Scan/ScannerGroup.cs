@@ -78,13 +78,11 @@ namespace ObleVex.Scan
                   {
                     var name = Path.GetFileNameWithoutExtension(uri);
                     // A recording matches a row when its file name contains that row's name;
-                    // SingleOrDefault throws if more than one row matches.
-                    var which = syncfile.SingleOrDefault(x => name.Contains(x.Name)); 
+                    // of several such rows the longest name wins, so cam10 is not taken for cam1.
+                    var which = syncfile.Where(x => name.Contains(x.Name)).OrderByDescending(x => x.Name.Length).FirstOrDefault(); 
                     if (which == null) { return 0; }
                     return which.Offset;
                   }
-                  ).Where(
-                  offset => offset != 0 //sync only non-zero offsets
                   ).ToArray()
                 ) :
                 new NullSyncer();
@@ -205,8 +203,8 @@ namespace ObleVex.Scan
       // The syncer is reset before seeking so offsets accumulated before the jump are not applied
       // afterwards.
       syncer.Resync();
-      // All is short-circuiting: once one scanner fails to seek, the rest are not asked to seek.
-      return Scanners.All(scanner => scanner.Seek(seekTo));
+      // &= does not short-circuit, so every scanner is moved even after one fails to seek.
+      return Scanners.Aggregate(true, (seed, scanner) => seed &= scanner.Seek(seekTo));
     }
     #endregion
 

@@ -137,7 +137,7 @@ namespace ObleVex.Scan
     /// Gets a value indicating whether this <see cref="ObleVex.Scan.ScnzReader"/> has a next <see cref="Frame"/>.
     /// </summary>
     /// <value><c>true</c> if has next; otherwise, <c>false</c>.</value>
-    public bool HasNext { get { return this.stream.Position <= this.stream.Length; } }
+    public bool HasNext { get { return this.stream.Position < this.stream.Length; } }
 
     /// <summary>
     /// Gets and sets the current reader position.
@@ -172,11 +172,10 @@ namespace ObleVex.Scan
     public int Start(IHeader header)
     {
       this.totalFrames = Header.Read(this.reader, header);
-      // Output buffers are sized from the header resolution: 1920x1080 gives 1920*1080*4 = 8294400
-      // color bytes and 512*424*2 = 434176 depth bytes; any other resolution uses 1280x720x4 color
-      // and 320x240x2 depth.
-      this.colorBufferOut = new byte[header.Resolution == ImageResolution.R1920x1080 ? DefaultColorFrameWidth * DefaultColorFrameHeight * DefaultColorFrameBytesPerPixel : 1280 * 720 * 4];
-      this.depthBufferOut = new byte[header.Resolution == ImageResolution.R1920x1080 ? DefaultDepthFrameWidth * DefaultDepthFrameHeight * DefaultDepthFrameBytesPerPixel : 320 * 240 * DefaultDepthFrameBytesPerPixel];
+      // Output buffers are sized from the frame descriptions the decompressor is started with:
+      // 1920*1080*4 = 8294400 color bytes and 512*424*2 = 434176 depth bytes.
+      this.colorBufferOut = new byte[colorFrameDescription.BufferSize];
+      this.depthBufferOut = new byte[depthFrameDescription.BufferSize];
       // The decompressor is only started when the header reports frames; with zero frames nothing
       // is read and positions stays null.
       bool started = this.totalFrames > 0 && StartDecompressor((int)NoHandle, CompressionType.Default, ref parameters, colorFrameDescription, depthFrameDescription);
@@ -185,8 +184,8 @@ namespace ObleVex.Scan
         this.NextPayloadHeader();
         // Start has already read the first payload header, so nextFrameIndex is the first frame's
         // index; the last index is that plus totalFrames - 1, e.g. 10 frames starting at index 1
-        // give lastFrameIndex 10. totalFrames is left one lower than the header count.
-        this.lastFrameIndex = (--this.totalFrames) + this.nextFrameIndex;
+        // give lastFrameIndex 10.
+        this.lastFrameIndex = (this.totalFrames - 1) + this.nextFrameIndex;
       }
       if (IsValid && this.totalFrames > 0)
       {

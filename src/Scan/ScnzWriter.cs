@@ -293,8 +293,8 @@ namespace ObleVex.Scan
     /// </summary>
     public void OnCompleted() 
     {
-      // unsubscriber is only set through Constructor.Subscribe; without it this throws.
-      unsubscriber.Dispose(); 
+      // unsubscriber is only set through Constructor.Subscribe, and not yet while it runs.
+      if (unsubscriber != null) { unsubscriber.Dispose(); }
     }
 
     /// <summary>
@@ -303,7 +303,7 @@ namespace ObleVex.Scan
     /// <param name="error">An object that provides additional information about the error.</param>
     public void OnError(Exception error) 
     {
-      unsubscriber.Dispose();
+      if (unsubscriber != null) { unsubscriber.Dispose(); }
     }
 
     /// <summary>

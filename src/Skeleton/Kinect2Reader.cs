@@ -72,8 +72,8 @@ namespace ObleVex.Skeleton
     /// and <see cref="Skeleton.HasNext"/> prior to calling this method.</remarks>
     public bool Read(ref SkeletonFrame frame)
     {
-      // The incoming frame's time is kept so a missing or older sensor frame can be detected
-      // below.
+      // The incoming frame's time is kept so a missing, repeated or older sensor frame can be
+      // detected below.
       long timestamp = frame.RelativeTime.Ticks;
       using (var bodies = reader.AcquireLatestFrame())
       {
@@ -90,7 +90,7 @@ namespace ObleVex.Skeleton
       //yes this line is to avoid repeated capture of skeleton frames
       //upon each game loop making the reading of skeletons more 
       //kinect sensor driven
-      return frame.RelativeTime.Ticks >= timestamp ;
+      return frame.RelativeTime.Ticks > timestamp ;
     }
 
     public bool PeekNext(ref SkeletonHeader header) 
@@ -109,8 +109,8 @@ namespace ObleVex.Skeleton
     /// </summary>
     public void Dispose() 
     {
-      // reader is only created in Start; calling Dispose before Start throws on a null reader.
-      reader.Dispose();
+      // reader is only created in Start, so before Start only the sensor is closed.
+      if (reader != null) reader.Dispose();
       this.sensor.Close(); 
     }
     #endregion

@@ -151,6 +151,8 @@ namespace ObleVex.Skeleton
     #region IDisposable
     public void Dispose()
     {
+      // A recording started by Start is finished, so its file is closed.
+      if (IsRecording) Finish();
       if (device is IDisposable) (device as IDisposable).Dispose();
     }
     #endregion

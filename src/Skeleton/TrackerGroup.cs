@@ -100,9 +100,8 @@ namespace ObleVex.Skeleton
       // Clearing the syncer first makes each tracker's next query count as a first frame, so all
       // streams start again together after the jump.
       syncer.Resync();
-      // All stops at the first tracker whose Seek returns false, and the trackers after it are not
-      // moved.
-      return Trackers.All(tracker => tracker.Seek(seekTo));
+      // &= does not short-circuit, so every tracker is moved even after one Seek returns false.
+      return Trackers.Aggregate(true, (seed, tracker) => seed &= tracker.Seek(seekTo));
     }
     #endregion
     #endregion
@@ -196,10 +195,10 @@ namespace ObleVex.Skeleton
             {
               var name = Path.GetFileNameWithoutExtension(uri);
               // SingleOrDefault throws if two lines share a name. A name with no line gives offset
-              // 0.
+              // 0, so every tracker keeps the offset slot of its own position.
               var which = syncfile.SingleOrDefault(w => w.Name == name);
               return which == null ? 0 : which.Offset;
-            }).Where(offset => offset != 0).ToArray());
+            }).ToArray());
             Tracker[] trackers;
             if (Tracker.Factory.CreateGroup(creation, out trackers, syncer))
             {

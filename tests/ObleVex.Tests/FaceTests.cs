@@ -87,13 +87,11 @@ namespace ObleVex.Tests
         writer.Stop();
       }
       var creation = new GroupCreationParameters(uris, DetectorType.Virtual, DetectorMode.Play);
-      var syncfile = Path.Combine(folder, "sync.txt");
-      File.WriteAllLines(syncfile, new[] { "left 500", "right 3000" });
 
-      Recordings.PlayWithAndWithoutSyncFile(withSyncFile =>
+      Recordings.PlayWithAndWithoutSyncFile(folder, syncfile =>
       {
         DetectorGroup group;
-        Assert.True(withSyncFile
+        Assert.True(syncfile != null
           ? DetectorGroup.Factory.Create(creation, new SyncCreation(syncfile, 0, DetectorSync.Virtual), out group)
           : DetectorGroup.Factory.Create(creation, out group));
         return group;

@@ -112,20 +112,25 @@ namespace ObleVex.Tests
     }
 
     [Fact]
-    public void SkeletonMinForwardAdvancesTheTightestMixOfFourStreams()
+    public void SkeletonAndFaceMinForwardAdvanceTheTightestMixOfFourStreams()
     {
-      var syncer = new SkeletonMinForward(new long[4]);
+      AdvancesStreamsOneAndThree(new SkeletonMinForward(new long[4]), time => new SkeletonHeader(time));
+      AdvancesStreamsOneAndThree(new Sync.Syncers.FaceMinForward(new long[4]), time => new Face.FaceHeader(time));
+    }
+
+    static void AdvancesStreamsOneAndThree<T>(ISyncer<T> syncer, System.Func<long, T> header) where T : struct
+    {
       // Only streams 1 and 3 advancing, with 0 and 2 held at their last frames, keeps the spread
       // at 10 ticks; every other mix spreads wider.
       var last = new long[] { 100, 20, 105, 30 };
       var next = new long[] { 900, 110, 905, 108 };
       for (var id = 0; id < 4; id++)
-        syncer.MasterReport(id, new SkeletonHeader(last[id]), new SkeletonHeader(next[id]));
+        syncer.MasterReport(id, header(last[id]), header(next[id]));
       var result = syncer.Sync();
       Assert.Equal(new long[] { 100, 110, 105, 108 }, result.SyncedTimestamps);
       Assert.Equal(.5f, result.Advance);
-      var header = new SkeletonHeader(1000);
-      Assert.Equal(new[] { false, true, false, true }, Enumerable.Range(0, 4).Select(id => syncer.MasterQuery(id, ref header)));
+      var query = header(1000);
+      Assert.Equal(new[] { false, true, false, true }, Enumerable.Range(0, 4).Select(id => syncer.MasterQuery(id, ref query)));
     }
   }
 }

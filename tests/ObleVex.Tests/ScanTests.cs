@@ -64,7 +64,8 @@ namespace ObleVex.Tests
       var played = Recordings.PlayAll(scanner, () => scanner.Frame);
       Assert.Equal(elapsed.Frames, played.Count);
       Assert.Equal(Enumerable.Range(0, played.Count), played.Select(frame => frame.Index));
-      Assert.Equal(played.Count - 1, scanner.Max);
+      Assert.Equal(played.Count, scanner.Max);
+      Assert.False(scanner.CanPlay);
       var properties = (ScannerProperties)scanner.Properties;
       Assert.Equal("kitchen", properties.Name);
       Assert.Equal(ImageResolution.R1920x1080, properties.Resolution);
@@ -83,6 +84,14 @@ namespace ObleVex.Tests
         depths.Add((byte[])scanner.Frame.Depth.Data.Clone());
       }
       Assert.NotEqual(depths[0], depths[1]);
+      scanner.Dispose();
+
+      // A header of another resolution plays the same 512x424 depth frames.
+      var bytes = File.ReadAllBytes(path);
+      BitConverter.GetBytes((int)ImageResolution.R512x424).CopyTo(bytes, 8);
+      File.WriteAllBytes(path, bytes);
+      Assert.True(Scanner.Factory.Create(new CreationParameters(path, ScannerType.Virtual, ScannerMode.Play), out scanner));
+      Assert.Equal(played.Count, Recordings.PlayAll(scanner, () => scanner.Frame.Depth.Data.Length).Count(length => length == 512 * 424 * 2));
       scanner.Dispose();
     }
 
@@ -111,8 +120,22 @@ namespace ObleVex.Tests
         Assert.True(group.Seek(1));
         Assert.True(group.TryNext());
         Assert.Equal(1, group.Frame.Index);
+        // A seek back clamped at 0 reports false, yet moves every scanner to the start.
+        Assert.False(group.Seek(-5));
+        Assert.True(group.TryNext());
+        Assert.All(group.Frame.Frames, frame => Assert.Equal(0, frame.Index));
         group.Dispose();
       }
+
+      // Eight cameras, more than there are device colours, synced by a file whose rows cam1 and
+      // cam10 both lie in the name cam10 and that names no offset for the others.
+      var cameras = new[] { 1, 2, 3, 4, 5, 6, 7, 10 }.Select(camera => Path.Combine(folder, "cam" + camera + ".scnz")).ToArray();
+      foreach (var camera in cameras) File.Copy(uris[0], camera);
+      File.WriteAllLines(syncfile, new[] { "cam1 1000", "cam10 2000" });
+      Assert.True(ScannerGroup.Factory.Create(new GroupCreationParameters(cameras, ScannerType.Virtual, ScannerMode.Play), new SyncCreation(syncfile, 1, ScannerSync.MinForward), out var eight));
+      Assert.True(eight.TryNext());
+      Assert.Equal(8, eight.Frame.Frames.Length);
+      eight.Dispose();
     }
 
     /// <summary>

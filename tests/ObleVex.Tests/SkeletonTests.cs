@@ -83,13 +83,11 @@ namespace ObleVex.Tests
       for (var file = 0; file < 2; file++)
         Write(uris[file], Enumerable.Range(1, 6).Select(i => new SkeletonFrame(i, new[] { Person(7, 1) }, new float[4], i * 1000 + file * 2500)));
       var creation = new GroupCreationParameters(uris, TrackerType.Virtual, TrackerMode.Play);
-      var syncfile = Path.Combine(folder, "sync.txt");
-      File.WriteAllLines(syncfile, new[] { "left 500", "right 3000" });
 
-      Recordings.PlayWithAndWithoutSyncFile(withSyncFile =>
+      Recordings.PlayWithAndWithoutSyncFile(folder, syncfile =>
       {
         TrackerGroup group;
-        Assert.True(withSyncFile
+        Assert.True(syncfile != null
           ? TrackerGroup.Factory.Create(creation, new SyncCreation(syncfile, 0, ScannerSync.Virtual), out group)
           : TrackerGroup.Factory.Create(creation, out group));
         return group;

@@ -47,7 +47,7 @@ namespace ObleVex.Scan.Headers
             // The id may be empty until the sensor reports availability; in that case the id is
             // filled in asynchronously below.
             if (!string.IsNullOrEmpty(ID)) 
-                Name =  string.IsNullOrEmpty(Name = kinectsInfo.SingleOrDefault(line => line.Contains(ID))) ? "Default Kinect 2 " : Name.Split(new string[] { "\t" }, StringSplitOptions.RemoveEmptyEntries).First();
+                Name =  string.IsNullOrEmpty(Name = kinectsInfo.SingleOrDefault(line => line.Contains(ID))) ? "Default Kinect 2" : Name.Split(new string[] { "\t" }, StringSplitOptions.RemoveEmptyEntries).First();
             else
             {
                 // Listens to availability changes until an id appears, and reads the id on the

@@ -99,10 +99,10 @@ namespace ObleVex.Sync.Syncers
         candidates[1 + offsets.Length + offsets.Length + 4][1] = incoming[1];
         candidates[1 + offsets.Length + offsets.Length + 4][2] = incoming[2];
         candidates[1 + offsets.Length + offsets.Length + 4][3] = latest[3];
-        candidates[1 + offsets.Length + offsets.Length + 5][0] = incoming[0];
-        candidates[1 + offsets.Length + offsets.Length + 5][1] = latest[1];
-        candidates[1 + offsets.Length + offsets.Length + 5][2] = incoming[2];
-        candidates[1 + offsets.Length + offsets.Length + 5][3] = latest[3];
+        candidates[1 + offsets.Length + offsets.Length + 5][0] = latest[0];
+        candidates[1 + offsets.Length + offsets.Length + 5][1] = incoming[1];
+        candidates[1 + offsets.Length + offsets.Length + 5][2] = latest[2];
+        candidates[1 + offsets.Length + offsets.Length + 5][3] = incoming[3];
       }
 
       var ccandidates = candidates.Select(candidate => candidate.Max() - candidate.Min()).ToArray();
@@ -115,9 +115,9 @@ namespace ObleVex.Sync.Syncers
       max = TimeSpan.FromTicks(latest.Max());
       min = TimeSpan.FromTicks(latest.Min());
 
-      // The spread's milliseconds divided by 33.3: 50 ms gives about 1.5. The share of advancing
+      // The spread in milliseconds divided by 33.3: 50 ms gives about 1.5. The share of advancing
       // streams: 2 of 4 gives 0.5.
-      return new SyncResult(TimeSpan.FromTicks(mindt).Milliseconds / 33.3f, success.Aggregate(0f, (seed, flag) => seed += (flag) ? 1 : 0) / success.Length, candidates[minic]);
+      return new SyncResult((float)TimeSpan.FromTicks(mindt).TotalMilliseconds / 33.3f, success.Aggregate(0f, (seed, flag) => seed += (flag) ? 1 : 0) / success.Length, candidates[minic]);
     }
 
     public void Resync()

@@ -162,10 +162,9 @@ namespace ObleVex.Sync.Syncers
             max = new TimeSpan(latest.Max());
             min = new TimeSpan(latest.Min());
 
-            // Milliseconds is only the ms component, so the quality figure wraps at whole seconds;
-            // 33.3 ms is one frame at 30 fps.
+            // The spread in milliseconds over 33.3 ms, one frame at 30 fps.
             return new SyncResult(
-                    new TimeSpan(mindt).Milliseconds / 33.3f,
+                    (float)new TimeSpan(mindt).TotalMilliseconds / 33.3f,
                     success.Aggregate(0f, (seed, flag) => seed += flag ? 1f : 0f) / success.Length,
                     candidates[result.Index]);
         }

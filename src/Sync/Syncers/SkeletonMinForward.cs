@@ -121,9 +121,9 @@ namespace ObleVex.Sync.Syncers
       max = TimeSpan.FromTicks(latest.Max());
       min = TimeSpan.FromTicks(latest.Min());
 
-     // The spread's milliseconds divided by 33.3, and the share of advancing streams, 1 of 2 in
+     // The spread in milliseconds divided by 33.3, and the share of advancing streams, 1 of 2 in
      // the example, giving 0.5.
-     return new SyncResult(TimeSpan.FromTicks(mindt).Milliseconds/33.3f, success.Aggregate(0f, (seed, flag) => seed += (flag) ? 1 : 0)/success.Length, candidates[minic]);
+     return new SyncResult((float)TimeSpan.FromTicks(mindt).TotalMilliseconds/33.3f, success.Aggregate(0f, (seed, flag) => seed += (flag) ? 1 : 0)/success.Length, candidates[minic]);
     }
 
     public void Resync() 

@@ -38,8 +38,8 @@ namespace ObleVex.Sync.Syncers
             var t = new TimeSpan(next.DepthTimestamp - offsets[id]);
             var dt_max = t - max;
 
-            // TimeSpan.Milliseconds is the 0-999 component, so a gap of 1.005 s compares as 5 ms.
-            var dt_delta = dt_max.Milliseconds < diff;
+            // The whole gap counts, so a gap of 1.005 s compares as 1005 ms.
+            var dt_delta = dt_max.TotalMilliseconds < diff;
 
             Console.WriteLine("QUERY  Kinect\t" + id + " " + dt_delta + "\tnext t = " + t + " dt_max = " + dt_max);
 
@@ -79,7 +79,7 @@ namespace ObleVex.Sync.Syncers
 
             // Window scales with the step of the maximum: under 10 ms gives 20, under 20 gives 40,
             // under 30 gives 60, else 20.
-            diff = step.Milliseconds < 10 ? 20 : step.Milliseconds < 20 ? 40 : step.Milliseconds < 30 ? 60 : 20;
+            diff = step.TotalMilliseconds < 10 ? 20 : step.TotalMilliseconds < 20 ? 40 : step.TotalMilliseconds < 30 ? 60 : 20;
             min = new TimeSpan(headers.Min(header => header.DepthTimestamp));
 
             var avg = new TimeSpan(headers.Aggregate(0L, (seed, time) => seed += time.DepthTimestamp) / headers.Length);
@@ -88,7 +88,7 @@ namespace ObleVex.Sync.Syncers
             Console.WriteLine("\t\t minmax = " + ((max - min).Milliseconds));
             Console.WriteLine();
             // Quality is the max-min spread in ms over 50; the second value is fixed at 1.
-            return new SyncResult((max - min).Milliseconds / 50f, 1f);
+            return new SyncResult((float)(max - min).TotalMilliseconds / 50f, 1f);
         }
 
         public void Resync()
