@@ -178,7 +178,7 @@ namespace ObleVex.Scan
       this.depthBufferOut = new byte[depthFrameDescription.BufferSize];
       // The decompressor is only started when the header reports frames; with zero frames nothing
       // is read and positions stays null.
-      bool started = this.totalFrames > 0 && StartDecompressor((int)NoHandle, CompressionType.Default, ref parameters, colorFrameDescription, depthFrameDescription);
+      bool started = this.totalFrames > 0 && StartDecompressor(NoHandle, CompressionType.Default, ref parameters, colorFrameDescription, depthFrameDescription);
       if (started)
       {
         this.NextPayloadHeader();
@@ -214,7 +214,7 @@ namespace ObleVex.Scan
       var cDepthBuffer = this.ReadCompressedBuffer(out cDepthBufferSize);
       // The decoded frame goes into shared output buffers; the Frame built below refers to them
       // and is overwritten by the next Read.
-      bool decompressed = Decompress((int)NoHandle, cColorBuffer, this.colorBufferOut, ref cColorBufferSize, cDepthBuffer, this.depthBufferOut, ref cDepthBufferSize);
+      bool decompressed = Decompress(NoHandle, cColorBuffer, this.colorBufferOut, ref cColorBufferSize, cDepthBuffer, this.depthBufferOut, ref cDepthBufferSize);
       frame = new Frame(this.nextFrameIndex, this.nextColorTimestamp, this.colorBufferOut, this.nextDepthTimestamp, this.depthBufferOut);
       // On the last frame no further header exists, so reading one would run past the end; eof is
       // set instead and PeekNext then reports nothing.
@@ -254,7 +254,7 @@ namespace ObleVex.Scan
       // The reader is closed first and the native decompressor stopped after it; both use the
       // fixed device handle since there is no per-instance native handle.
       this.Dispose();
-      StopDecompressor((int)NoHandle);
+      StopDecompressor(NoHandle);
     }
     #endregion
 

@@ -193,7 +193,7 @@ namespace ObleVex.Scan
       // header in the stream. Stop later overwrites the first int at offset 0 with the frame
       // count.
       Header.Write(this.writer, HeaderVersion.First, ScanImageCompression.JpegLZ4, header);
-      this.IsValid = StartCompressor((int)Handle, CompressionType.Default, ref parameters, colorFrameDescription, depthFrameDescription);
+      this.IsValid = StartCompressor(Handle, CompressionType.Default, ref parameters, colorFrameDescription, depthFrameDescription);
       //note that worst case scenario alloc is donde once for convenience.
       this.compressedDepthBuffer = new byte[parameters.WorstCaseDepth];
       this.compressedColorBuffer = new byte[parameters.WorstCaseColor];
@@ -219,7 +219,7 @@ namespace ObleVex.Scan
         if (!this.stopped && this.previous.Depth.Timestamp != frame.Depth.Timestamp)
         {
           if (written = Compress(
-          (int)Handle,
+          Handle,
           frame.Color.Data,
           this.compressedColorBuffer,
           ref this.compressedColorBufferSize,
@@ -324,7 +324,7 @@ namespace ObleVex.Scan
     {
       this.writer.Flush();
       this.writer.Close();
-      StopCompressor((int)Handle);
+      StopCompressor(Handle);
     }
     #endregion
   }

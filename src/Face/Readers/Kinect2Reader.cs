@@ -37,7 +37,7 @@ namespace ObleVex.Face.Readers
       mapper = sensor.CoordinateMapper;
       var description = sensor.DepthFrameSource.FrameDescription;
       // Depth buffer sized to one full depth frame; it is reused and overwritten by each Read.
-      depthdata = new ushort[(int)description.LengthInPixels];
+      depthdata = new ushort[description.LengthInPixels];
     }
 
     #endregion

@@ -21,7 +21,7 @@ namespace ObleVex.Face.Writers
     internal const string TextHeader = 
 @"";
 
-    public static Base.DeviceHandle NoHandle = (Base.DeviceHandle)3333;
+    public static Base.DeviceHandle NoHandle = 3333;
 
     FileHelpers.MasterDetail.MasterDetailEngine engine;
     List<MasterDetails> writeableBlock;

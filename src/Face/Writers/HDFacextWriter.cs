@@ -21,7 +21,7 @@ namespace ObleVex.Face.Writers
     internal const string TextHeader =
 @"";
 
-    public static Base.DeviceHandle NoHandle = (Base.DeviceHandle)4444;
+    public static Base.DeviceHandle NoHandle = 4444;
 
     FileHelpers.MasterDetail.MasterDetailEngine engine;
     List<MasterDetails> writeableBlock;

@@ -59,7 +59,7 @@ namespace ObleVex.Scan.Headers
         public void FromBytes(byte[] bytes)
         {
             Resolution = (ImageResolution)BitConverter.ToInt32(bytes, 0);
-            SyncInfo = (SynchronizationInfo)BitConverter.ToInt64(bytes, sizeof(int));
+            SyncInfo = BitConverter.ToInt64(bytes, sizeof(int));
             Intrinsics = new float[DefaultKinectIntrinsicsSize];
             Extrinsics = new float[DefaultKinectExtrinsicsSize];
             Buffer.BlockCopy(bytes, (sizeof(int) + sizeof(long)), Intrinsics, 0, DefaultKinectIntrinsicsSize * sizeof(float));
