@@ -574,7 +574,7 @@ namespace ObleVex.Face
       this.Orientation = new OpenTK.Quaternion(o.X, o.Y, o.Z, o.W);
       this.Vertices = vertices;
       // Only the High quality level maps to true; every other level maps to false.
-      this.Quality = alignment.Quality == FaceAlignmentQuality.High ? true : false;
+      this.Quality = alignment.Quality == FaceAlignmentQuality.High;
     }
 
     public HDFace(ulong id, Vector3 position, Quaternion orientation, Boolean quality, IReadOnlyList<CameraSpacePoint> vertices)
@@ -633,11 +633,7 @@ namespace ObleVex.Face.Facext
 
     internal static float[] ToFloats(this Vector3 vec3)
     {
-      var tmp = new float[3];
-      tmp[0] = vec3.X;
-      tmp[1] = vec3.Y;
-      tmp[2] = vec3.Z;
-      return tmp;
+      return new float[] { vec3.X, vec3.Y, vec3.Z };
     }
 
     internal static float[] ToFloats(this Quaternion quat)

@@ -190,7 +190,6 @@ namespace ObleVex.Scan
       {
         Frame = new GroupFrame(this.syncer.Sync(), Scanners.Select(scanner => scanner.Frame).ToArray()); 
       }
-      else{_= Frame.Frames;}
       return changed;
     }
 

@@ -77,8 +77,7 @@ namespace ObleVex.Scan
         /// </summary>
         internal override IHeader ToHeader()
         { 
-            var header = new FirstVersion();
-            return header;
+            return new FirstVersion();
         }
 
         internal override void FromHeader(IHeader header)

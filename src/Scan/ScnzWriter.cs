@@ -53,7 +53,6 @@ namespace ObleVex.Scan
 
       internal Constructor WithResolution(ImageResolution resolution)
       {
-        ImageResolution r = resolution;
         return this;
       }
      
