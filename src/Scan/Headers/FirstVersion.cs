@@ -43,7 +43,7 @@ namespace ObleVex.Scan.Headers
         {
             // The layout is resolution int, then sync long, then intrinsics, then extrinsics, in
             // host byte order.
-            var bytes = new byte[1229052];
+            var bytes = new byte[Size];
             Buffer.BlockCopy(BitConverter.GetBytes((int)Resolution), 0, bytes, 0, sizeof(int));
             // The conversion relies on SynchronizationInfo supporting a cast to long.
             Buffer.BlockCopy(BitConverter.GetBytes((long)SyncInfo), 0, bytes, sizeof(int), sizeof(long));
