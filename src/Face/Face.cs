@@ -79,16 +79,16 @@ namespace ObleVex.Face
 
     Vector3 ToPoint3D(PointF point2d, IReadOnlyList<ushort> depthdata, CoordinateMapper mapper)
     {
-      DepthSpacePoint point2d_;
-      point2d_.X = point2d.X;
-      point2d_.Y = point2d.Y;
+      DepthSpacePoint depthPoint;
+      depthPoint.X = point2d.X;
+      depthPoint.Y = point2d.Y;
       // The depth buffer is indexed row-major with a fixed row width of 512, so the point must lie
       // inside the depth image; coordinates are truncated, e.g. (100.7, 20.2) reads index 20 * 512
       // + 100 = 10340.
       ushort depth = depthdata[(int)point2d.Y * 512 + (int)point2d.X];
       // The depth value sampled at the truncated pixel is passed together with the unrounded 2D
       // point, so the camera-space result keeps sub-pixel X and Y.
-      CameraSpacePoint point3d = mapper.MapDepthPointToCameraSpace(point2d_, depth);
+      CameraSpacePoint point3d = mapper.MapDepthPointToCameraSpace(depthPoint, depth);
       return new Vector3(point3d.X, point3d.Y, point3d.Z);
     }
 

@@ -252,7 +252,7 @@ namespace ObleVex.Scan
     /// <param name="header">Parameter to store the header.</param>
     public bool PeekPrevious(ref PayloadHeader header) 
     { 
-      bool previsous = false;
+      bool hasPrevious = false;
       // Index is compared with 0 because a default Frame marks the state before anything has been
       // written.
       if (this.previous.Index > 0)
@@ -261,9 +261,9 @@ namespace ObleVex.Scan
           this.previous.Index,
           this.previous.Color.Timestamp,
           this.previous.Depth.Timestamp);
-        previsous = true;
+        hasPrevious = true;
       }
-      return previsous; 
+      return hasPrevious; 
     }
 
     /// <summary>

@@ -75,16 +75,16 @@ namespace ObleVex.Skeleton
       // The incoming frame's time is kept so a missing, repeated or older sensor frame can be
       // detected below.
       long timestamp = frame.RelativeTime.Ticks;
-      using (var bodies = reader.AcquireLatestFrame())
+      using (var bodyFrame = reader.AcquireLatestFrame())
       {
-        if (bodies != null)
+        if (bodyFrame != null)
         {
-          bodies.GetAndRefreshBodyData(this.bodies);
+          bodyFrame.GetAndRefreshBodyData(this.bodies);
           frame = new SkeletonFrame(
              ++frames,
              this.bodies.Where(body => body.IsTracked).ToArray(),
-             bodies.FloorClipPlane,
-             bodies.RelativeTime);
+             bodyFrame.FloorClipPlane,
+             bodyFrame.RelativeTime);
         }
       }
       //yes this line is to avoid repeated capture of skeleton frames

@@ -65,7 +65,7 @@ namespace ObleVex.Face.Readers
         private FaceFrame ConstructFaceFrame(MasterDetails<object, object> md)
         {
             // A master that is not a FrameContainer becomes null and fails on the next use.
-            var frameCntnr = md.Master as FrameContainer;
+            var frameContainer = md.Master as FrameContainer;
 
             // faces
             var faces = md.Details.Cast<FaceContainer>()
@@ -73,7 +73,7 @@ namespace ObleVex.Face.Readers
                 ).ToArray(); ;
 
             // Create new frame
-            return new FaceFrame(frameCntnr.Index, new TimeSpan(frameCntnr.TimeStamp), faces);
+            return new FaceFrame(frameContainer.Index, new TimeSpan(frameContainer.TimeStamp), faces);
         }
         #endregion
         #region Internal Properties and Methods

@@ -64,7 +64,7 @@ namespace ObleVex.Face.Readers
         {
             // A master that is not a FrameContainer becomes null and fails when the frame is
             // built.
-            var frameCntnr = md.Master as FrameContainer;
+            var frameContainer = md.Master as FrameContainer;
 
             // faces
             var faces = md.Details.Cast<HDFaceContainer>()
@@ -72,7 +72,7 @@ namespace ObleVex.Face.Readers
                 ).ToArray();
 
             // Create new frame
-            return new HDFaceFrame(frameCntnr.Index, new TimeSpan(frameCntnr.TimeStamp), faces.First());
+            return new HDFaceFrame(frameContainer.Index, new TimeSpan(frameContainer.TimeStamp), faces.First());
         }
         #endregion
 

@@ -85,7 +85,7 @@ namespace ObleVex.Face.Readers
             }
         }
 
-        private void BodyFrameSource_FrameCaptured(object sender, BodyFrameArrivedEventArgs e)
+        private void BodyFrameReader_FrameArrived(object sender, BodyFrameArrivedEventArgs e)
         {
             using (var bodyFrame = e.FrameReference.AcquireFrame())
             {
@@ -125,7 +125,7 @@ namespace ObleVex.Face.Readers
             // Body frames have to arrive so a TrackingId is set; without one the face source
             // produces no frames.
             bodyreader = sensor.BodyFrameSource.OpenReader();
-            bodyreader.FrameArrived += BodyFrameSource_FrameCaptured;
+            bodyreader.FrameArrived += BodyFrameReader_FrameArrived;
             source = new HighDefinitionFaceFrameSource(sensor);
             reader = source.OpenReader();
             // The model builder collects data in the background; its completion handler replaces
@@ -177,7 +177,7 @@ namespace ObleVex.Face.Readers
         /// </summary>
         public void Dispose()
         {
-            bodyreader.FrameArrived -= BodyFrameSource_FrameCaptured;
+            bodyreader.FrameArrived -= BodyFrameReader_FrameArrived;
             builder.CaptureStatusChanged -= builder_CaptureStatusChanged;
             builder.CollectionStatusChanged -= builder_CollectionStatusChanged;
             builder.CollectionCompleted -= builder_CollectionCompleted;

@@ -71,7 +71,7 @@ namespace ObleVex.Face.Readers
       if(!this.sensor.IsOpen)
         this.sensor.Open();
       bodyreader = sensor.BodyFrameSource.OpenReader();
-      bodyreader.FrameArrived += this.BodyFrameSource_FrameCaptured;
+      bodyreader.FrameArrived += this.BodyFrameReader_FrameArrived;
       // Each face source starts with tracking id 0 and stays idle until the body handler assigns
       // it a body.
       sources = bodies.Select(_ => new Kinect.Face.FaceFrameSource(sensor, 0,
@@ -96,7 +96,7 @@ namespace ObleVex.Face.Readers
     /// http://stackoverflow.com/questions/8792962/taking-first-n-elements-from-an-ienumerablet
     /// http://stackoverflow.com/questions/8221027/is-there-a-linq-extension-to-remove-elements-from-an-ienumerabletsource-that
     /// </summary>
-    private void BodyFrameSource_FrameCaptured(object sender, Kinect.BodyFrameArrivedEventArgs e)
+    private void BodyFrameReader_FrameArrived(object sender, Kinect.BodyFrameArrivedEventArgs e)
     {
       using(var frame = e.FrameReference.AcquireFrame())
       {
@@ -130,10 +130,10 @@ namespace ObleVex.Face.Readers
       // Sources that are not following a body are skipped, so an empty room gives an empty result
       // array.
       var results = readers.Where(r => r.FaceFrameSource.IsTrackingIdValid).Select(reader => {
-        using(var frame2 = reader.AcquireLatestFrame()) { 
-          if(frame2 != null) {
+        using(var faceFrame = reader.AcquireLatestFrame()) { 
+          if(faceFrame != null) {
             if(!blit) {
-              using(var depth = frame2.DepthFrameReference.AcquireFrame()) {
+              using(var depth = faceFrame.DepthFrameReference.AcquireFrame()) {
                 // If the depth frame is gone, the buffer keeps the previous depth image, yet blit
                 // is still set.
                 if(depth != null)
@@ -141,7 +141,7 @@ namespace ObleVex.Face.Readers
               }
               blit = true;
             }
-            return frame2.FaceFrameResult;
+            return faceFrame.FaceFrameResult;
           }
           else
             return null;

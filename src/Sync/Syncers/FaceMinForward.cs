@@ -105,19 +105,19 @@ namespace ObleVex.Sync.Syncers
         candidates[1 + offsets.Length + offsets.Length + 5][3] = incoming[3];
       }
 
-      var ccandidates = candidates.Select(candidate => candidate.Max() - candidate.Min()).ToArray();
-      var mindt = ccandidates.Min();
+      var spreads = candidates.Select(candidate => candidate.Max() - candidate.Min()).ToArray();
+      var mindt = spreads.Min();
       // The smallest spread wins, and the first row wins a tie, so all-incoming is preferred.
-      var minic = ccandidates.Select((dt, i) => new { Delta = dt, Index = i }).First(dt => dt.Delta == mindt).Index;
+      var minIndex = spreads.Select((dt, i) => new { Delta = dt, Index = i }).First(dt => dt.Delta == mindt).Index;
       // A stream whose value in the winning row equals its incoming one may advance next step.
-      success = candidates[minic].Select((candidate, i) => candidate == incoming[i]).ToArray();
+      success = candidates[minIndex].Select((candidate, i) => candidate == incoming[i]).ToArray();
 
       max = TimeSpan.FromTicks(latest.Max());
       min = TimeSpan.FromTicks(latest.Min());
 
       // The spread in milliseconds divided by 33.3: 50 ms gives about 1.5. The share of advancing
       // streams: 2 of 4 gives 0.5.
-      return new SyncResult((float)TimeSpan.FromTicks(mindt).TotalMilliseconds / 33.3f, success.Aggregate(0f, (seed, flag) => seed += (flag) ? 1 : 0) / success.Length, candidates[minic]);
+      return new SyncResult((float)TimeSpan.FromTicks(mindt).TotalMilliseconds / 33.3f, success.Aggregate(0f, (seed, flag) => seed += (flag) ? 1 : 0) / success.Length, candidates[minIndex]);
     }
 
     public void Resync()

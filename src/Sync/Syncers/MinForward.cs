@@ -15,7 +15,7 @@ namespace ObleVex.Sync.Syncers
         private readonly long[] offsets;
         private readonly long[] latest;
         private readonly long[] incoming;
-        private readonly int[] range, doublerange;
+        private readonly int[] range, masks;
 
         private bool[] success;
 
@@ -29,7 +29,7 @@ namespace ObleVex.Sync.Syncers
             incoming = new long[this.offsets.Length];
 
             // Values 0..2^n-1, read as bitmasks of which cameras take their incoming frame.
-            doublerange = Enumerable.Range(0, 1 << this.offsets.Length).ToArray();
+            masks = Enumerable.Range(0, 1 << this.offsets.Length).ToArray();
             range = Enumerable.Range(0, this.offsets.Length).ToArray();
 
             // 2^n - 1 rows: every subset except the empty one, which would repeat the current
@@ -138,12 +138,12 @@ namespace ObleVex.Sync.Syncers
             else if (len > 15)
             {
                 var index = 0;
-                foreach (var @as in doublerange.Select((m) => range.Where(n => ((m & (1 << n))) != 0)).Skip(1))
+                foreach (var advancing in masks.Select((m) => range.Where(n => ((m & (1 << n))) != 0)).Skip(1))
                 {
                     // Each row starts from the last frames and then takes incoming only for the
                     // cameras in the mask.
                     Array.Copy(latest, candidates[index], latest.Length);
-                    foreach (var n in @as)
+                    foreach (var n in advancing)
                     {
                         candidates[index][n] = incoming[n];
                     }

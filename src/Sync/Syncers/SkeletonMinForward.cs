@@ -110,20 +110,20 @@ namespace ObleVex.Sync.Syncers
 
       // Example: incoming {100, 400} and last {60, 380} give rows {100,400}, {60,400} and
       // {100,380}, with spreads 300, 340 and 280.
-      var ccandidates = candidates.Select(candidate => candidate.Max() - candidate.Min()).ToArray();
-      var mindt = ccandidates.Min();
+      var spreads = candidates.Select(candidate => candidate.Max() - candidate.Min()).ToArray();
+      var mindt = spreads.Min();
       // The smallest spread wins, and the first row wins a tie. In the example that is row 2.
-      var minic = ccandidates.Select((dt, i) => new { Delta = dt, Index = i }).First(dt => dt.Delta == mindt).Index;
+      var minIndex = spreads.Select((dt, i) => new { Delta = dt, Index = i }).First(dt => dt.Delta == mindt).Index;
       // Row 2 keeps stream 0 at incoming and stream 1 at last, so success is {true, false}: only
       // stream 0 advances next step.
-      success = candidates[minic].Select((candidate, i) => candidate == incoming[i]).ToArray();
+      success = candidates[minIndex].Select((candidate, i) => candidate == incoming[i]).ToArray();
 
       max = TimeSpan.FromTicks(latest.Max());
       min = TimeSpan.FromTicks(latest.Min());
 
      // The spread in milliseconds divided by 33.3, and the share of advancing streams, 1 of 2 in
      // the example, giving 0.5.
-     return new SyncResult((float)TimeSpan.FromTicks(mindt).TotalMilliseconds/33.3f, success.Aggregate(0f, (seed, flag) => seed += (flag) ? 1 : 0)/success.Length, candidates[minic]);
+     return new SyncResult((float)TimeSpan.FromTicks(mindt).TotalMilliseconds/33.3f, success.Aggregate(0f, (seed, flag) => seed += (flag) ? 1 : 0)/success.Length, candidates[minIndex]);
     }
 
     public void Resync() 

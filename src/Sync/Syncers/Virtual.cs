@@ -39,12 +39,12 @@ namespace ObleVex.Sync.Syncers
             var dt_max = t - max;
 
             // The whole gap counts, so a gap of 1.005 s compares as 1005 ms.
-            var dt_delta = dt_max.TotalMilliseconds < diff;
+            var withinWindow = dt_max.TotalMilliseconds < diff;
 
-            Console.WriteLine("QUERY  Kinect\t" + id + " " + dt_delta + "\tnext t = " + t + " dt_max = " + dt_max);
+            Console.WriteLine("QUERY  Kinect\t" + id + " " + withinWindow + "\tnext t = " + t + " dt_max = " + dt_max);
 
             // A camera with no reported frame yet always may grab.
-            return headers[id].DepthTimestamp != 0 ? dt_delta : true;
+            return headers[id].DepthTimestamp != 0 ? withinWindow : true;
         }
 
         public bool SlaveQuery(int id, PayloadHeader next)
