@@ -70,7 +70,7 @@ namespace ObleVex.Scan
     #region consts
     private const string Library = "scnzpp.dll";
     /// <summary>
-    /// The file extension for Scnx format.
+    /// The file extension for the scnz format.
     /// </summary>
     /// <remarks>SCanner NeZip format. Its main purpose is compression of IR-D <see cref="ObleVex.Scan.Frame"/> structures.</remarks>
     public const string Extension = ".scnz";

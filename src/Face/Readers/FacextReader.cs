@@ -8,7 +8,7 @@ using ObleVex.Face.Facext;
 namespace ObleVex.Face.Readers
 {
     /// <summary>
-    /// Class for reading and processing Faces from a FXT file
+    /// Class for reading and processing Faces from a .facext file
     /// </summary>
     internal sealed class FacextReader : Device, IReader<FaceFrame, FaceHeader>
     {
@@ -42,9 +42,9 @@ namespace ObleVex.Face.Readers
 
         #region Constructor
         /// <summary>
-        /// Creates a new instance to parse a given fxt file
+        /// Creates a new instance to parse a given .facext file
         /// </summary>
-        /// <param name="filename">Path of the Texas format file</param>
+        /// <param name="filename">Path of the .facext file</param>
         public FacextReader(string filename)
         {
             // Upon construction start parsing all frames from file into master detail structure
