@@ -144,8 +144,8 @@ namespace ObleVex.Face.Readers
         {
             // The incoming frame gives the previous timestamp, so the caller must pass the last
             // frame returned, not null.
-            var runtime = frame.RelativeTime.Ticks;
-            var time = runtime;
+            var previousTimestamp = frame.RelativeTime.Ticks;
+            var time = previousTimestamp;
             using (var hdframe = reader.AcquireLatestFrame())
             {
                 if (hdframe != null)
@@ -162,7 +162,7 @@ namespace ObleVex.Face.Readers
             frame = new HDFaceFrame(frames++, new TimeSpan(time), source.TrackingId, alignment, face);
             // Returns true only when a newer face frame arrived, so the caller can skip repeated
             // frames.
-            return (frame.RelativeTime.Ticks > runtime);
+            return (frame.RelativeTime.Ticks > previousTimestamp);
         }
 
         public bool PeekNext(ref FaceHeader header)
